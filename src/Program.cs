@@ -179,6 +179,11 @@ namespace CarrotGame
                     i++;
                 }
             }
+            for (; i < 5; i++)
+            {
+                Console.SetCursorPosition(0, Height + 4 + i);
+                Console.WriteLine(new string(' ', 50));
+            }
         }
         
         private void ProcessInput()
