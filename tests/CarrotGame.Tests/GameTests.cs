@@ -24,10 +24,15 @@ namespace CarrotGame.Tests
         private List<Carrot> Carrots => Get<List<Carrot>>("carrots");
         private List<Hare> Hares => Get<List<Hare>>("hares");
 
-        private void PlantAt(int x, int y)
+        private void MovePlayer(int x, int y)
         {
             Set("playerX", x);
             Set("playerY", y);
+        }
+
+        private void PlantAt(int x, int y)
+        {
+            MovePlayer(x, y);
             Call("PlantCarrot");
         }
 
@@ -97,8 +102,7 @@ namespace CarrotGame.Tests
             for (int x = 10; x < 17; x++)
                 for (int y = 5; y < 8; y++)
                     PlantAt(x, y);
-            Set("playerX", 1);
-            Set("playerY", 1);
+            MovePlayer(1, 1);
             Tick(200);
             Assert.Equal(20, Hares.Count);
             Assert.All(Hares, h => Assert.True(h.X == 1 || h.X == 38 || h.Y == 1 || h.Y == 18));
@@ -119,8 +123,7 @@ namespace CarrotGame.Tests
             PlantAt(1, 1);
             PlantAt(2, 2);
             PlantAt(1, 3);
-            Set("playerX", 20);
-            Set("playerY", 10);
+            MovePlayer(20, 10);
             Tick(102);
             var first = Hares[0];
             var second = Hares[1];
