@@ -158,7 +158,7 @@ namespace CarrotGame
                 }
             }
             
-            Console.SetCursorPosition(0, Height + 0);
+            Console.SetCursorPosition(0, Height);
             Console.BackgroundColor = ConsoleColor.Black;
             Console.ForegroundColor = ScoreColor;
             Console.WriteLine($"Очки: {score}  |  Морковок: {carrots.Count}  |  Зайцев: {hares.Count}  |  Время: {turnCounter}       ");
@@ -276,7 +276,7 @@ namespace CarrotGame
                 {
                     if (carrot.IsGrown)
                     {
-                        score += 500 + 20 * (Math.Abs(field.GetLength(0) / 2 - playerX) + Math.Abs(field.GetLength(1) / 2 - playerY));
+                        score += 500 + 20 * (Math.Abs(Width / 2 - playerX) + Math.Abs(Height / 2 - playerY));
                         carrots.Remove(carrot);
                     }
                     return;
