@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 
 namespace CarrotGame
@@ -174,7 +173,7 @@ namespace CarrotGame
                 if (i < 5)
                 {
                     Console.SetCursorPosition(0, Height + 4 + i);
-                    string status = carrot.IsGrown ? $"Выросла                     " : $"Растет: {carrot.GetGrowthProgress()}%      ";
+                    string status = carrot.IsGrown ? "Выросла                     " : $"Растет: {carrot.GetGrowthProgress()}%      ";
                     Console.WriteLine($"  Морковка ({carrot.X},{carrot.Y}): {status}");
                     i++;
                 }
@@ -190,8 +189,7 @@ namespace CarrotGame
         {
             if (Console.KeyAvailable)
             {
-                var keyInfo = Console.ReadKey(true);
-                var key = keyInfo.Key;
+                var key = Console.ReadKey(true).Key;
                 
                 int newX = playerX;
                 int newY = playerY;
@@ -290,7 +288,7 @@ namespace CarrotGame
         {
             turnCounter++;
             
-            foreach (var carrot in carrots.ToArray())
+            foreach (var carrot in carrots)
             {
                 carrot.Grow();
             }
