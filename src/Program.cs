@@ -439,7 +439,7 @@ namespace CarrotGame
                 }
             }
             
-            // 2. Выбираем направление для движения
+            // Выбираем направление для движения
             var directions = new List<(int dx, int dy)>();
             
             // Если есть морковка - добавляем направление к ней
@@ -472,7 +472,7 @@ namespace CarrotGame
                 directions[randomIndex] = temp;
             }
             
-            // 3. Пробуем двигаться в выбранных направлениях
+            // Пробуем двигаться в выбранных направлениях
             foreach (var (dx, dy) in directions)
             {
                 int newX = X + dx;
